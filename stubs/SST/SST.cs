@@ -25,8 +25,9 @@ namespace SST.Dapper
 
     public class Cond
     {
-        public Col Col; public Oper Oper; public object[] Values;
-        public Cond(Col col, Oper oper, params object[] values) { Col = col; Oper = oper; Values = values; }
+        public Col Col; public object[] Values;
+        // Equal and In both hold when the column matches one of the values.
+        public Cond(Col col, Oper oper, params object[] values) { Col = col; Values = values; }
     }
 
     public class Attr { public static Attr New(ModelAttrConfig config = ModelAttrConfig.None, string alias = null) => new(); }
