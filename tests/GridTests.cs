@@ -61,11 +61,16 @@ public class GridTests
     }
 
     [Fact]
-    public void PlaceholderOfAnotherHolderBecomesWaiting()
+    public void PlaceholderIsDecidedForEachHolder()
     {
-        var item = Grid("{\"ValidWorkFlowCategory\": [3]}", db => db["Session"]["CurrentUserText"] = "Guest")["Data"][0];
-        Assert.Equal("بانتظار", (string)item["CurrentWorkFlowStatus"]);
-        Assert.Equal("", (string)item["CurrentWorkFlowStatusWarning"]);
+        var page = Grid("{\"ValidWorkFlowCategory\": [1, 3]}", db =>
+        {
+            db["Session"]["CurrentUserText"] = "Guest";
+            db["OverTimeRequestGridDto"][1]["CurrentWorkFlowStatus"] = "{current_user_name}";
+        })["Data"];
+        Assert.Equal("بانتظار,,Guest", string.Join(",", page.Select(r => r["CurrentWorkFlowStatus"])));
+        Assert.Equal(JTokenType.Null, page[1]["CurrentWorkFlowStatus"].Type);
+        Assert.Equal("", (string)page[0]["CurrentWorkFlowStatusWarning"]);
     }
 
     [Fact]

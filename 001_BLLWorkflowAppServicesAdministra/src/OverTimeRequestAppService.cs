@@ -99,7 +99,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
 
             var query = Repository.Total().Select(par);
             if (isCurrentUserCreator)
-                query.Where(x.RequestCreatorUserId.Equal(uow.CurrentCompany().UserViewId))
+                query.Where(x.RequestCreatorUserId.Equal(uow.CurrentCompany()?.UserViewId))
                        .OrderByDesc(x.Id);
             else
             {
@@ -112,7 +112,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
             // everyone else sees only Generals.
             if (BuiltInEnum.HasWFCategories(search.ValidWorkFlowCategory))
                 query.Where(x.ValidWorkFlowCategory, Oper.In, search.ValidWorkFlowCategory);
-            else if (uow.CurrentCompany().IsLORVIRAEmployee)
+            else if (uow.CurrentCompany()?.IsLORVIRAEmployee == true)
                 query.Where(x.ValidWorkFlowCategory, Oper.In, ValidWorkFlowCategory.Absences, ValidWorkFlowCategory.Official);
             else
                 query.Where(x.ValidWorkFlowCategory, Oper.Equal, ValidWorkFlowCategory.Generals);
@@ -144,9 +144,8 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                 if (search.isdetailscar)
                     await r.IncludeProperties(a => a.R(x => x.RequestOverTime)
                        .R(x => x.RequestOverTimeJson), asNoTracking: true);
-                // Caches for the whole page whether the placeholder stands for the viewer: 0 is
-                // unknown, 1 is yes, 2 is no. It is worked out once, on the first record carrying
-                // the placeholder, and reused after that.
+                // Whether the placeholder stands for the viewer: 1 is yes, 2 is no. It is worked out
+                // for each record carrying the placeholder, as each has its own holder.
                 byte displayUserName = 0;
                 r.AsyncEvents.OnRecord(async item => {
 
@@ -155,18 +154,17 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                         // The viewer matches when they hold the record, or when their user text
                         // appears in the current user text. The trailing space on both sides stops
                         // a name matching as the prefix of a longer one.
-                        if (displayUserName == 0)
-                            displayUserName = displayUserName == 1 ? displayUserName : uow.Context.CurrentEmployeeId == item.CurrentWorkflowStatusEmployeeId || ((await uow.CurrentUserText()) + " ").Contains((await uow.GetRepository<UserView>().TopAsync(1).Select(nameof(UserView.UserText)).ByIdAsync(uow.Context.UserId)) + " ") ? (byte)1 : (byte)2;
+                        displayUserName = uow.Context.CurrentEmployeeId == item.CurrentWorkflowStatusEmployeeId || ((await uow.CurrentUserText()) + " ").Contains((await uow.GetRepository<UserView>().TopAsync(1).Select(nameof(UserView.UserText)).ByIdAsync(uow.Context.UserId)) + " ") ? (byte)1 : (byte)2;
                         if (displayUserName == 1)
                             item.CurrentWorkFlowStatus= item.CurrentWorkFlowStatus.Replace("{current_user_name}", @Repository.Context.CurrentUserText);
                         else
                         {
-                            // Records that are not in progress get a fixed waiting label, and the
-                            // warning is cleared so no stale message shows for another user's
-                            // holding.
+                            // Records that are not in progress get a fixed waiting label; in-progress
+                            // ones drop the placeholder, and are null when nothing is left. The
+                            // warning is cleared so no stale message shows for another user's holding.
                             if (item.CurrentWorkFlowStatusId != (byte)WorkFlowLevelStatus.InProgress)
-                                item.CurrentWorkFlowStatus = uow.CurrentCompany().Gender == Gender.Male ? "بانتظار" : "بانتظار"; 
-                            else if (string.IsNullOrEmpty(item.CurrentWorkFlowStatus))
+                                item.CurrentWorkFlowStatus = uow.CurrentCompany()?.Gender == Gender.Male ? "بانتظار" : "بانتظار"; 
+                            else if (string.IsNullOrEmpty(item.CurrentWorkFlowStatus = item.CurrentWorkFlowStatus.Replace("{current_user_name}", "")))
                                 item.CurrentWorkFlowStatus = null;
                             item.CurrentWorkFlowStatusWarning = "";
                         }
@@ -221,7 +219,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
 
                 });
 
-            }, defaultOrderBy: new[] { BuiltInCol.Query("IIF((DATEDIFF(MINUTE, CreationDate, GETDATE()) < 60 AND DATEDIFF(HOUR, CreationDate, GETDATE()) < 1) OR RequestWorkFlowStatusId=3, 1, APPROVED)"), x.Id }, contextNulabeHandler: false, autoOrderBy: p => p.nameof(search.IncludeCreatorInData, nameof(RequestSearchDto.IncludeCreatorInData)));
+            }, defaultOrderBy: new[] { BuiltInCol.Query("IIF(DATEDIFF(MINUTE, CreationDate, GETDATE()) < 60 OR RequestWorkFlowStatusId=3, 1, APPROVED)"), x.Id }, contextNulabeHandler: false, autoOrderBy: p => p.nameof(search.IncludeCreatorInData, nameof(RequestSearchDto.IncludeCreatorInData)));
             return result;
         }
     }
