@@ -134,7 +134,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                 query.Where(x.RequestCreatorUserId, Oper.Equal, search.CreatorUserIdSession);
             // Default order: requests created less than 60 minutes ago, or with workflow status 3,
             // get sort key 1; others sort by APPROVED, then by id.
-            var result = await query.Where(search.AutoWhere(uow.Context)).PaginationKendoList(search, async (r, s, b) =>
+            return await query.Where(search.AutoWhere(uow.Context)).PaginationKendoList(search, async (r, s, b) =>
             {
                 // Loads the WITH clauses defined above so the aliases wl1, w3 and the rn columns
                 // resolve.
@@ -156,7 +156,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                         // a name matching as the prefix of a longer one.
                         displayUserName = uow.Context.CurrentEmployeeId == item.CurrentWorkflowStatusEmployeeId || ((await uow.CurrentUserText()) + " ").Contains((await uow.GetRepository<UserView>().TopAsync(1).Select(nameof(UserView.UserText)).ByIdAsync(uow.Context.UserId)) + " ") ? (byte)1 : (byte)2;
                         if (displayUserName == 1)
-                            item.CurrentWorkFlowStatus= item.CurrentWorkFlowStatus.Replace("{current_user_name}", @Repository.Context.CurrentUserText);
+                            item.CurrentWorkFlowStatus= item.CurrentWorkFlowStatus.Replace("{current_user_name}", Repository.Context.CurrentUserText);
                         else
                         {
                             // Records that are not in progress get a fixed waiting label; in-progress
@@ -184,7 +184,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
 
                     if (!string.IsNullOrEmpty(item.DirectorsGroups))
                     {
-                        if (item.DirectorsGroups!.Contains("<div"))
+                        if (item.DirectorsGroups.Contains("<div"))
                         {
                             // Colours every div in the directors' groups markup green.
                             item.DirectorsGroups = item.DirectorsGroups.Replace("<div", "<div style='color:#25B943;'");// green color
@@ -205,12 +205,11 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                         item.CanWithdraw = item.CurrentWorkFlowStatusId == ((byte)WorkFlowLevelStatus.InProgress) || (await uow.GetRepository<UserView>().TopAsync(1).Select(x => x.UserText).ByIdAsync(uow.Context.UserId) + " ").Contains(item.CurrentWorkFlowStatus + " ");
                     }
                
-                    var searchDto = search as RequestSearchDto.RequestSearch_ByRejected;
                     // First() throws when the record's request type is missing from
                     // AdministrativeRequestTypes, so every stored type must be listed there.
                     item.CanViewGridEdit = AdministrativeRequestTools.AdministrativeRequestTypes.Where(rt => rt.RequestTypeId == (AdministrativeRequestTypeEnum)item.RequestTypeId).First().CanViewGridEdit;
                     // Editing is offered only in the rejected-requests search.
-                    item.CanEdit = searchDto != null;
+                    item.CanEdit = search is RequestSearchDto.RequestSearch_ByRejected;
                     item.CanView = AdministrativeRequestTools.AdministrativeRequestTypes.Where(rt => rt.RequestTypeId == (AdministrativeRequestTypeEnum)item.RequestTypeId).First().CanView;
                     item.CanAction = false;
 
@@ -220,7 +219,6 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                 });
 
             }, defaultOrderBy: new[] { BuiltInCol.Query("IIF(DATEDIFF(MINUTE, CreationDate, GETDATE()) < 60 OR RequestWorkFlowStatusId=3, 1, APPROVED)"), x.Id }, contextNulabeHandler: false, autoOrderBy: p => p.nameof(search.IncludeCreatorInData, nameof(RequestSearchDto.IncludeCreatorInData)));
-            return result;
         }
     }
 }
