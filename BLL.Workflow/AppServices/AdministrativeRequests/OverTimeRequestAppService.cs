@@ -146,7 +146,6 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                        .R(x => x.RequestOverTimeJson), asNoTracking: true);
                 // Whether the placeholder stands for the viewer: 1 is yes, 2 is no. It is worked out
                 // for each record carrying the placeholder, as each has its own holder.
-                byte displayUserName = 0;
                 r.AsyncEvents.OnRecord(async item => {
 
                     if (item.CurrentWorkFlowStatus != null && item.CurrentWorkFlowStatus.Contains("{current_user_name}"))
@@ -154,7 +153,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                         // The viewer matches when they hold the record, or when their user text
                         // appears in the current user text. The trailing space on both sides stops
                         // a name matching as the prefix of a longer one.
-                        displayUserName = uow.Context.CurrentEmployeeId == item.CurrentWorkflowStatusEmployeeId || ((await uow.CurrentUserText()) + " ").Contains((await uow.GetRepository<UserView>().TopAsync(1).Select(nameof(UserView.UserText)).ByIdAsync(uow.Context.UserId)) + " ") ? (byte)1 : (byte)2;
+                        var displayUserName = uow.Context.CurrentEmployeeId == item.CurrentWorkflowStatusEmployeeId || ((await uow.CurrentUserText()) + " ").Contains((await uow.GetRepository<UserView>().TopAsync(1).Select(nameof(UserView.UserText)).ByIdAsync(uow.Context.UserId)) + " ") ? (byte)1 : (byte)2;
                         if (displayUserName == 1)
                             item.CurrentWorkFlowStatus= item.CurrentWorkFlowStatus.Replace("{current_user_name}", Repository.Context.CurrentUserText);
                         else
